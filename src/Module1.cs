@@ -8,11 +8,19 @@ internal class Module1
 {
 	[MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern byte* StringCharAt(std.basic_string* p0, ulong p1);
+	internal unsafe static byte* StringCharAt(std.basic_string* p0, ulong p1)
+	{
+		// A string whose capacity is under 16 lies in the buffer itself; a longer one behind the
+		// pointer that the buffer holds.
+		return (p0->Capacity < 16 ? p0->Buffer : *(byte**)p0->Buffer) + p1;
+	}
 
 	[MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern ulong StringSize(std.basic_string* p0);
+	internal unsafe static ulong StringSize(std.basic_string* p0)
+	{
+		return p0->Size;
+	}
 
 	[MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
@@ -32,7 +40,10 @@ internal class Module1
 
 	[MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void Write(CMachineDataOutput* p0, byte p1);
+	internal unsafe static void Write(CMachineDataOutput* p0, byte p1)
+	{
+		((System.IO.Stream)GCHandle.FromIntPtr(p0->Stream).Target).WriteByte(p1);
+	}
 
 	[DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "InvalidateRect", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
