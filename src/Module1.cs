@@ -50,6 +50,7 @@ internal class Module1
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int InvalidateRect(HWND__* p0, tagRECT* p1, int p2);
 
+	[DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "SendMessageA", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern long SendMessage(HWND__* p0, uint p1, ulong p2, long p3);
