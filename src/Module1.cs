@@ -256,9 +256,8 @@ internal class Module1
 		// The first pointer-sized slot of the GUI object holds a GCHandle as a 64-bit integer; it
 		// must have come from AllocManaged and not yet been passed to FreeManaged, or the cast
 		// back to GCHandle fails.
-		IntPtr value = new IntPtr(*(long*)p);
-		GCHandle gCHandle = (GCHandle)value;
-		return (ManagedGUI)gCHandle.Target;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)p);
+		return (ManagedGUI)handle.Target;
 	}
 
 	[DebuggerStepThrough]
@@ -267,9 +266,8 @@ internal class Module1
 	{
 		// After freeing, the slot is zeroed so a later GetManaged or FreeManaged on the same
 		// object sees zero rather than a handle that no longer exists.
-		IntPtr value = new IntPtr(*(long*)p);
-		GCHandle gCHandle = (GCHandle)value;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)p);
+		handle.Free();
 		*(long*)p = 0L;
 	}
 
@@ -279,8 +277,7 @@ internal class Module1
 	{
 		// The handle is allocated with a null target so the slot is valid before any ManagedGUI
 		// exists; SetManaged fills the target later on the same handle.
-		IntPtr value = (IntPtr)GCHandle.Alloc(null);
-		*(long*)p = (long)value.ToPointer();
+		*(long*)p = (long)(IntPtr)GCHandle.Alloc(null);
 		return p;
 	}
 
@@ -328,9 +325,8 @@ internal class Module1
 	{
 		// The handle itself is kept and only its target is replaced, so the native slot never has
 		// to be rewritten when the managed object changes.
-		IntPtr value2 = new IntPtr(*(long*)p);
-		GCHandle gCHandle = (GCHandle)value2;
-		gCHandle.Target = value;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)p);
+		handle.Target = value;
 		return p;
 	}
 }
