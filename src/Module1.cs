@@ -155,24 +155,23 @@ internal class Module1
 		// The native string is copied byte by byte through StringCharAt, because its buffer is
 		// reached only through these native helpers. A size of zero yields an empty array, which
 		// is still passed on to the control.
-		int num = (int)StringSize(myData);
-		byte[] array = new byte[num];
-		int num2 = 0;
+		int size = (int)StringSize(myData);
+		byte[] data = new byte[size];
+		int i = 0;
 		// The do-while runs its body before testing, so this guard keeps an empty string from
 		// reading one byte.
-		if (0 < num)
+		if (0 < size)
 		{
-			ulong num3 = 0UL;
+			ulong offset = 0UL;
 			do
 			{
-				byte* ptr = StringCharAt(myData, num3);
-				array[num2] = *ptr;
-				num2++;
-				num3++;
+				data[i] = *StringCharAt(myData, offset);
+				i++;
+				offset++;
 			}
-			while (num2 < num);
+			while (i < size);
 		}
-		GetManaged((IntPtr*)p).Control.SetPatternEditorData(array);
+		GetManaged((IntPtr*)p).Control.SetPatternEditorData(data);
 	}
 
 	internal unsafe static void EditorGetPatternEditorData(GUI* p, CMachineDataOutput* po)
@@ -180,17 +179,16 @@ internal class Module1
 		// Each byte of the editor's saved data goes to the output stream with a separate Write
 		// call. An empty array writes nothing.
 		byte[] patternEditorData = GetManaged((IntPtr*)p).Control.GetPatternEditorData();
-		int num = patternEditorData.Length;
-		int num2 = 0;
+		int i = 0;
 		// This guard keeps the do-while from indexing an empty array.
-		if (0 < num)
+		if (0 < patternEditorData.Length)
 		{
 			do
 			{
-				Write(po, patternEditorData[num2]);
-				num2++;
+				Write(po, patternEditorData[i]);
+				i++;
 			}
-			while (num2 < num);
+			while (i < patternEditorData.Length);
 		}
 	}
 
