@@ -288,24 +288,24 @@ internal class Module1
 		{
 			// Either control ID may be absent, in which case GetDlgItem returns null and the
 			// ShowWindow calls on it do nothing useful.
-			HWND__* dlgItem = GetDlgItem(parent, 105);
-			HWND__* dlgItem2 = GetDlgItem(parent, 59393);
+			HWND__* toolbar = GetDlgItem(parent, 105);
+			HWND__* statusBar = GetDlgItem(parent, 59393);
 			if (maximize)
 			{
 				// ShowWindow with 0 hides the panels, giving the editor their space while
 				// maximised.
-				ShowWindow(dlgItem, 0);
-				ShowWindow(dlgItem2, 0);
+				ShowWindow(toolbar, 0);
+				ShowWindow(statusBar, 0);
 			}
 			else
 			{
 				// ShowWindow with 5 shows the panels again when the editor is restored.
-				ShowWindow(dlgItem, 5);
-				ShowWindow(dlgItem2, 5);
+				ShowWindow(toolbar, 5);
+				ShowWindow(statusBar, 5);
 			}
 			// Message 5 is WM_SIZE; sending it to the panels' parent makes it lay out its children
 			// again now that their visibility has changed.
-			SendMessage(GetParent(dlgItem), 5u, 0uL, 0L);
+			SendMessage(GetParent(toolbar), 5, 0, 0);
 		}
 	}
 
